@@ -149,7 +149,7 @@ namespace ScreenCamera
             sreqToken = classhttpparams.EnCrypt(Settings.Default.sHF);
             string sdownloadDate = classhttpparams.EnCrypt(creationDate);
             rqstStr = string.Format(
-                        "https://www.vendor-site.example/license-update.asp?" +
+                        Settings.Default.sServerUrl + "license-update.asp?" +
                         "1F821EED-18A7-476E-978B-661CFD0D6D5F={0}" +
                         "&7E598CC5-898E-48F0-8B36-F057BCC973D4={1}" +
                         "&C5AD03DB-B739-43AA-943F-C0F9B2AB9732={2}",
@@ -189,7 +189,7 @@ namespace ScreenCamera
                 sProdID = classhttpparams.EnCrypt("YOUR_PRODUCT_ID");
                 sAppVersion = classhttpparams.EnCrypt(Settings.Default.AppVersion);
                 rqstStr = string.Format(
-                        "https://www.vendor-site.example/pcw-verify-update.asp?" +
+                        Settings.Default.sServerUrl + "pcw-verify-update.asp?" +
                         "6FD04FE0-E784-45F4-8CC9-64907E0F72A6={0}" +
                         "&69DE6F84-BE64-4189-A2C2-004A9D477178={1}",
                         sProdID, sAppVersion);
@@ -254,10 +254,11 @@ namespace ScreenCamera
             // started.
             timerDownloadNewVersion.Enabled = false;
 
-            string downloadFile = "https://www.vendor-site.example/download/YouTubeReadyToGoCamInst.exe";
+            string downloadFile = Settings.Default.sServerUrl + "download/YouTubeReadyToGoCamInst.exe";
             Process p = new Process
             {
-                StartInfo = new ProcessStartInfo(downloadFile)
+                StartInfo = Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", downloadFile) { UseShellExecute = false } :
+                new ProcessStartInfo(downloadFile)
                 {
                     UseShellExecute = true
                 }
