@@ -118,7 +118,6 @@ namespace ScreenCamera
             string rqstStr;
 
             string sProdID;
-            string sAppVersion;
             string sreqToken;
 
             // The file's creation date is sent as the download date, in the form yyyy-MM-dd.
@@ -185,53 +184,7 @@ namespace ScreenCamera
             // listed below is ignored without any message.
             if (sitem == "1;" || sitem == "3;")
             {
-                // check for update availability
-                sProdID = classhttpparams.EnCrypt("YOUR_PRODUCT_ID");
-                sAppVersion = classhttpparams.EnCrypt(Settings.Default.AppVersion);
-                rqstStr = string.Format(
-                        Settings.Default.sServerUrl + "pcw-verify-update.asp?" +
-                        "6FD04FE0-E784-45F4-8CC9-64907E0F72A6={0}" +
-                        "&69DE6F84-BE64-4189-A2C2-004A9D477178={1}",
-                        sProdID, sAppVersion);
-
-                myRequest = (HttpWebRequest)WebRequest.Create(rqstStr);
-                myRequest.AutomaticDecompression = System.Net.DecompressionMethods.GZip;
-                try
-                {
-                    myResponse = (HttpWebResponse)myRequest.GetResponse();
-                }
-                catch
-                {
-                    MessageBox.Show(smsg0);
-                    return;
-                }
-                str = "";
-                using (Stream stream = myResponse.GetResponseStream())
-                {
-                    using (StreamReader reader = new StreamReader(stream))
-                    {
-                        str = reader.ReadToEnd();
-                    }
-                }
-                // The update status is the two characters at offset 7, so the reply needs at least
-                // 9 characters.
-                sitem = str.Length >= 9 ? str.Substring(7, 2) : "";
-                if (sitem == "0;")
-                {
-                    // update is ready. Download it
-                    if (MessageBox.Show(smsg3, smsg2, MessageBoxButtons.YesNo) == DialogResult.Yes)
-                    {
-                        // The browser is opened from the timer tick rather than here, so the
-                        // launch happens after the message box has returned.
-                        timerDownloadNewVersion.Enabled = true;
-                    }
-                    return;
-                }
-                else if (sitem == "1;")
-                {
-                    // update or auxserver not ready
-                    MessageBox.Show(smsg4);
-                }
+                CheckForUpdate();
                 return;
             }
             else if (sitem == "2;")
@@ -244,6 +197,65 @@ namespace ScreenCamera
             else if (sitem == "0;")
             {
                 MessageBox.Show(serror);
+            }
+        }
+
+        public void CheckForUpdate()
+        {
+            string sitem;
+            string rqstStr;
+            string sProdID;
+            string sAppVersion;
+            HttpWebRequest myRequest;
+            HttpWebResponse myResponse;
+            string str;
+
+            // check for update availability
+            sProdID = classhttpparams.EnCrypt("YOUR_PRODUCT_ID");
+            sAppVersion = classhttpparams.EnCrypt(Settings.Default.AppVersion);
+            rqstStr = string.Format(
+                    Settings.Default.sServerUrl + "pcw-verify-update.asp?" +
+                    "6FD04FE0-E784-45F4-8CC9-64907E0F72A6={0}" +
+                    "&69DE6F84-BE64-4189-A2C2-004A9D477178={1}",
+                    sProdID, sAppVersion);
+
+            myRequest = (HttpWebRequest)WebRequest.Create(rqstStr);
+            myRequest.AutomaticDecompression = System.Net.DecompressionMethods.GZip;
+            try
+            {
+                myResponse = (HttpWebResponse)myRequest.GetResponse();
+            }
+            catch
+            {
+                MessageBox.Show(smsg0);
+                return;
+            }
+            str = "";
+            using (Stream stream = myResponse.GetResponseStream())
+            {
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    str = reader.ReadToEnd();
+                }
+            }
+            // The update status is the two characters at offset 7, so the reply needs at least
+            // 9 characters.
+            sitem = str.Length >= 9 ? str.Substring(7, 2) : "";
+            if (sitem == "0;")
+            {
+                // update is ready. Download it
+                if (MessageBox.Show(smsg3, smsg2, MessageBoxButtons.YesNo) == DialogResult.Yes)
+                {
+                    // The browser is opened from the timer tick rather than here, so the
+                    // launch happens after the message box has returned.
+                    timerDownloadNewVersion.Enabled = true;
+                }
+                return;
+            }
+            else if (sitem == "1;")
+            {
+                // update or auxserver not ready
+                MessageBox.Show(smsg4);
             }
         }
 
