@@ -65,7 +65,6 @@ namespace ScreenCamera
         {
             string currlanguage;
             string currlanguageini;
-            string sitem;
 
             currlanguage = Settings.Default.sLanguage;
             // The path is taken from the current directory, so lang.ini must sit in the working
@@ -74,10 +73,8 @@ namespace ScreenCamera
             currlanguageini = currlanguageini + "\\" + "lang.ini";
 
             // Any key not found shows "-1" as the text.
-            sitem = READ_VALUE(currlanguage, "IDD_TMP3058", currlanguageini, "-1");
-            this.Text = sitem;
-            sitem = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00077", currlanguageini, "-1");
-            button3.Text = sitem;
+            this.Text = READ_VALUE(currlanguage, "IDD_TMP3058", currlanguageini, "-1");
+            button3.Text = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00077", currlanguageini, "-1");
 
             smsg0 = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00013", currlanguageini, "-1");
             smsg2 = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00015", currlanguageini, "-1");
