@@ -12,10 +12,10 @@ namespace ScreenCamera
     public class FormUpdates : Form
     {
         // lang
-        private string smsg0;
-        private string smsg2;
-        private string smsg3;
-        private string smsg4;
+        private string supdateconnfailed;
+        private string supdatereadytitle;
+        private string supdateready;
+        private string supdatenotready;
         private string sauxconnfailed;
         private string sauxservercommfailed;
         private string serror;
@@ -76,10 +76,10 @@ namespace ScreenCamera
             this.Text = READ_VALUE(currlanguage, "IDD_TMP3058", currlanguageini, "-1");
             button3.Text = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00077", currlanguageini, "-1");
 
-            smsg0 = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00013", currlanguageini, "-1");
-            smsg2 = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00015", currlanguageini, "-1");
-            smsg3 = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00078", currlanguageini, "-1");
-            smsg4 = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00079", currlanguageini, "-1");
+            supdateconnfailed = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00013", currlanguageini, "-1");
+            supdatereadytitle = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00015", currlanguageini, "-1");
+            supdateready = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00078", currlanguageini, "-1");
+            supdatenotready = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00079", currlanguageini, "-1");
             sauxconnfailed = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00013", currlanguageini, "-1");
             sauxservercommfailed = READ_VALUE(currlanguage, "YOUTUBEREADYTOGOCAM00024", currlanguageini, "-1");
             serror= READ_VALUE(currlanguage, "IDD_CONTROL_ERROR", currlanguageini, "-1");
@@ -224,7 +224,7 @@ namespace ScreenCamera
             }
             catch
             {
-                MessageBox.Show(smsg0);
+                MessageBox.Show(supdateconnfailed);
                 return;
             }
             str = "";
@@ -241,7 +241,7 @@ namespace ScreenCamera
             if (sitem == "0;")
             {
                 // update is ready. Download it
-                if (MessageBox.Show(smsg3, smsg2, MessageBoxButtons.YesNo) == DialogResult.Yes)
+                if (MessageBox.Show(supdateready, supdatereadytitle, MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     // The browser is opened from the timer tick rather than here, so the
                     // launch happens after the message box has returned.
@@ -252,7 +252,7 @@ namespace ScreenCamera
             else if (sitem == "1;")
             {
                 // update or auxserver not ready
-                MessageBox.Show(smsg4);
+                MessageBox.Show(supdatenotready);
             }
         }
 
